@@ -6,9 +6,6 @@ using System.Xml;
 using System.Windows;
 using System.Windows.Controls;
 using IxteRix.Common;
-using Aliyun.OSS;
-using Aliyun.OSS.Util;
-using Aliyun.OSS.Common;
 namespace IxteRix
 {
     /// <summary>
@@ -44,7 +41,7 @@ namespace IxteRix
             string fileName = String.Format("HSZS/IxteRix_" + FrameworkInfomation.SysNewVersion + "/" + FrameworkInfomation.GetXmlInfoFileName);
             XmlDocument xml = new XmlDocument();
             xml.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, fileName).Trim());
-            dsSysVarHead = AliOss.ConvertXMLToDataSet(xml, "head");
+            dsSysVarHead = AliOss.ConvertXMLToDataSet(xml, "head", "");
             dsSysVar = AliOss.ConvertXMLToDataSet(xml, "data", "row[@id='hszs_version']");
 
             if (dsSysVarHead != null && dsSysVarHead.Tables.Count > 0 && dsSysVar != null && dsSysVar.Tables.Count > 0)

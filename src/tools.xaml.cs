@@ -10,21 +10,11 @@ using IxteRix.CEF;
 using CefSharp;
 using CefSharp.WinForms;
 using IxteRix.Common;
-using IxteRix.Models;
-using IxteRix.SecondSystem.Helper;
-using IxteRix.SecondSystem.Models;
-using IxteRix.SecondSystem;
 using System.Windows.Threading;
-using IxteRix.corp;
 using System.Data.SqlClient;
-using IxteRix.Samples.JsObject;
-using IxteRix.Samples;
-using IxteRix.Controls;
 using System.Security.Cryptography;
 using System.Windows.Forms.Integration;
-using IxteRix.lottery;
 using Newtonsoft.Json;
-using WelraLio.mymoudle;
 
 namespace IxteRix
 {
