@@ -28,7 +28,7 @@ namespace IxteRix
         private CustomerServiceWindow customerServiceWindow;
         private MessageWindow messageWindow;
         private UpdateInfoWindow updateinfo;
-        private InstallWindow installInfo;
+        private UpdateWindow installInfo;
 
         private readonly Dictionary<string, CEFWindow> cEFChildren = new Dictionary<string, CEFWindow>();
 
@@ -239,7 +239,7 @@ namespace IxteRix
                 }
                 else if (type == 4)
                 {
-                    getSBXTUrl(dicRequest);
+                    return getSBXTUrl(dicRequest);
                 }
                 else if (type == 5)
                 {
@@ -291,7 +291,7 @@ namespace IxteRix
                 }
                 else if (type == 17)
                 {
-                    return CommonTypeAndFunctions.getauthToken();
+                    return getauthToken();
                 }
                 else if (type == 18)
                 {
@@ -544,7 +544,7 @@ namespace IxteRix
             {
                 if (installInfo == null || !installInfo.IsLoaded)
                 {
-                    installInfo = new InstallWindow(type, ver, areacode);
+                    installInfo = new UpdateWindow(type, ver, areacode);
                     installInfo.Show();
                 }
             }));
@@ -653,11 +653,11 @@ namespace IxteRix
                 {
                     if ("1".Equals(status))
                     {
-                        CommonTypeAndFunctions.StartAutomaticallyCreate("慧税助手");
+                        SelfStart();
                     }
                     else
                     {
-                        CommonTypeAndFunctions.StartAutomaticallyDel("慧税助手");
+                        unSelfStart();
                     }
                 }
                 return "";
@@ -763,7 +763,7 @@ namespace IxteRix
 
         public void SendToken(string acceptMsg)
         {
-            CommonTypeAndFunctions.TSSBCEFStart(acceptMsg, "", false);
+            CommonTypeAndFunctions.TssbStart(acceptMsg, "", false);
         }
 
         public string GetOldTssbData(string Path)
@@ -778,7 +778,7 @@ namespace IxteRix
             Dictionary<string, string> Token = new Dictionary<string, string>();
             Token.Add("accessToken", accessToken);
             Token.Add("accessTokenOld", accessTokenOld);
-            string AppDataPath = CommonTypeAndFunctions.CreateDirectory(FrameworkInfomation.AppBases+ @"\" + FrameworkInfomation.appPath);
+            string AppDataPath = AliOss.GetDir(FrameworkInfomation.AppBases+ @"\" + FrameworkInfomation.appPath);
             FileStream fs = new FileStream(AppDataPath + @"\authToken.txt", FileMode.Create, FileAccess.Write);
             byte[] bytes = Encoding.Default.GetBytes(accessToken);
             fs.Write(bytes, 0, bytes.Length);
@@ -797,7 +797,7 @@ namespace IxteRix
             Dictionary<string, string> Token = new Dictionary<string, string>();
             Token.Add("accessToken", accessToken);
             Token.Add("accessTokenOld", accessTokenOld);
-            string AppDataPath = CommonTypeAndFunctions.CreateDirectory(FrameworkInfomation.AppBases + @"\" + FrameworkInfomation.appPath);
+            string AppDataPath = AliOss.GetDir(FrameworkInfomation.AppBases + @"\" + FrameworkInfomation.appPath);
             FileStream fs = new FileStream(AppDataPath + @"\authToken.txt", FileMode.Create, FileAccess.Write);
             byte[] bytes = Encoding.Default.GetBytes(accessToken);
             fs.Write(bytes, 0, bytes.Length);
@@ -816,7 +816,7 @@ namespace IxteRix
 
         private string getauthToken()
         {
-            string AppDataPath = CommonTypeAndFunctions.CreateDirectory(FrameworkInfomation.AppBases + @"\" + FrameworkInfomation.appPath);
+            string AppDataPath = AliOss.GetDir(FrameworkInfomation.AppBases + @"\" + FrameworkInfomation.appPath);
             string authTokenpath = AppDataPath + @"\authToken.txt";
 
             JObject jResult = new JObject();
@@ -840,7 +840,7 @@ namespace IxteRix
 
         private void clearauthToken()
         {
-            string AppDataPath = CommonTypeAndFunctions.CreateDirectory(FrameworkInfomation.AppBases + @"\" + FrameworkInfomation.appPath);
+            string AppDataPath = AliOss.GetDir(FrameworkInfomation.AppBases + @"\" + FrameworkInfomation.appPath);
             string authTokenpath = AppDataPath + @"\authToken.txt";
             if (File.Exists(authTokenpath))
             {

@@ -73,7 +73,7 @@ namespace IxteRix
                     Name = "生产企业出口退税申报系统";
 
                     //版本说明
-                    this.newVersionText.Text = FrameworkInfomation.NewSysVersion = client.GetOnlineInfo("", 2);
+                    this.newVersionText.Text = FrameworkInfomation.NewSysVersion = client.GetOnlineInfo(_areacode, 2);
                     NameText.Text = Name;
                     FrameworkInfomation.NewSysVerUrl = "TSSB_SC_" + FrameworkInfomation.NewSysVersion;
                 }
@@ -81,7 +81,7 @@ namespace IxteRix
                 {
                     //外贸TSSB_WM_1.0.14
                     Name = "外贸企业出口退税申报系统";
-                    this.newVersionText.Text = FrameworkInfomation.NewSysVersion = client.GetOnlineInfo("", 3);
+                    this.newVersionText.Text = FrameworkInfomation.NewSysVersion = client.GetOnlineInfo(_areacode, 3);
                     NameText.Text = Name;
                     FrameworkInfomation.NewSysVerUrl = "TSSB_WM_" + FrameworkInfomation.NewSysVersion;
                 }
@@ -200,7 +200,7 @@ namespace IxteRix
                 }
                 GetObjectPartly2(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetDir(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName) + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.NewSysVerUrl + ".zip"));
                 labInfo.Text = "正在处理升级文件";
-                AliOss.UnSysZip(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName);
+                AliOss.UnSysZip(new object[] { FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName });
                 //检查升级程序是否存在
                 if (File.Exists(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName + "\\" + FrameworkInfomation.UpdateSysAppName))
                 {

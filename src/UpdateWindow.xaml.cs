@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using IxteRix.Common;
 using System.Diagnostics;
 using System.IO;
-using Aliyun.OSS;
 using System.Windows.Threading;
 
 namespace IxteRix
@@ -25,6 +24,21 @@ namespace IxteRix
             type = _type;
             ver = _ver;
             areacode = "1"+_areacode + "0000";          
+            //安装新的申报系统：取最新版本、下载目录和安装目录
+            var client = new Tssb();
+            string Name;
+            if (ver == "1")
+            {
+                Name = "1".Equals(type) ? "生产企业离线出口退税申报软件" : "外贸企业离线出口退税申报软件";
+                FrameworkInfomation.NewSysVersion = client.GetOnlineInfo(_areacode, "1".Equals(type) ? 4 : 5);
+            }
+            else
+            {
+                Name = "1".Equals(type) ? "生产企业出口退税申报系统" : "外贸企业出口退税申报系统";
+                FrameworkInfomation.NewSysVersion = client.GetOnlineInfo(_areacode, "1".Equals(type) ? 2 : 3);
+            }
+            FrameworkInfomation.NewSysVerUrl = ("1".Equals(type) ? "TSSB_SC_" : "TSSB_WM_") + FrameworkInfomation.NewSysVersion;
+            FrameworkInfomation.SbxtAppBase = client.GetTssbPath(Name) + "\\";
             this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
         }
 
