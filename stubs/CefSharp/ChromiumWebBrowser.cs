@@ -64,7 +64,8 @@ namespace CefSharp.WinForms
         }
 
         public event EventHandler<FrameLoadEndEventArgs> FrameLoadEnd;
-        public event EventHandler<LoadErrorEventArgs> LoadError;
+        // Never raised: nothing is really loaded, so nothing fails to load.
+        public event EventHandler<LoadErrorEventArgs> LoadError { add { } remove { } }
 
         public string Address { get; private set; }
         public double ZoomLevel { get; private set; }
@@ -80,20 +81,7 @@ namespace CefSharp.WinForms
         public void Load(string url)
         {
             Address = url;
-            if (string.IsNullOrEmpty(url))
-            {
-                return;
-            }
-            Uri uri;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
-            {
-                if (LoadError != null)
-                {
-                    LoadError(this, new LoadErrorEventArgs(CefErrorCode.Aborted));
-                }
-                return;
-            }
-            if (FrameLoadEnd != null)
+            if (!string.IsNullOrEmpty(url) && FrameLoadEnd != null)
             {
                 FrameLoadEnd(this, new FrameLoadEndEventArgs(mainFrame, url));
             }

@@ -30,7 +30,7 @@ namespace IWshRuntimeLibrary
                 return shortcut;
             }
             byte[] data = File.ReadAllBytes(pathLink);
-            // 头部固定 0x4C 字节，LinkFlags 在偏移 20
+            // The header is 0x4C bytes; LinkFlags lies at offset 20.
             int flags = BitConverter.ToInt32(data, 20);
             int offset = 0x4C;
             if ((flags & HasLinkTargetIDList) != 0)
