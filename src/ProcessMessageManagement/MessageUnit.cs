@@ -89,15 +89,16 @@ namespace IxteRix.ProcessMessageManagement
         {
             get
             {
+                // This value is placed in cbData when sending: the bytes of the ANSI string that
+                // GetMsg gives, as StringToHGlobalAnsi writes it, with its terminating null, so
+                // "abc" counts 4.
                 if (this.MessageType == MessageType.Binary)
                 {
-                    return Buffer.Length;
+                    return Convert.ToBase64String(Buffer).Length + 1;
                 }
                 else
                 {
-                    // ASCII gives one byte per character, e.g. "abc" counts 3. This value is
-                    // placed in cbData when sending.
-                    return System.Text.Encoding.ASCII.GetByteCount(Text);
+                    return System.Text.Encoding.Default.GetByteCount(Text) + 1;
                 }
             }
         }

@@ -60,6 +60,7 @@ namespace IxteRix.ProcessMessageManagement
                     }
                     catch (Exception ex)
                     {
+                        LogHelper.LogError(ex);
                     }
                 }
                 // Called after the receive lock is released. OnReceive is raised on a worker
@@ -235,31 +236,37 @@ namespace IxteRix.ProcessMessageManagement
 
         private void DealSendMessage(IntPtr window)
         {
-            // Returns at once while a send is marked in progress; the unit stays queued.
-            if (this.isSending)
+            Queue<MessageUnit> queue;
+            // Read under sendSync: a call from another thread waits here until the running send
+            // ends, and the nested call inside the task, which already holds the lock, sees
+            // isSending and returns at once.
+            lock (sendSync)
             {
-                return;
+                if (this.isSending)
+                {
+                    return;
+                }
+                queue = GetSendQueue(window);
+                if (queue.Count == 0)
+                {
+                    return;
+                }
             }
-            var queue = GetSendQueue(window);
-            if (queue.Count == 0)
-            {
-                return;
-            }
-            // task1.Wait below blocks the caller until the worker finishes. The nested
-            // DealSendMessage call returns at once while isSending is set, so each call sends at
+            // task1.Wait below blocks the caller until the worker finishes, so each call sends at
             // most one unit.
             Task task1 = Task.Factory.StartNew(() =>
             {
-                this.isSending = true;
                 lock (sendSync)
                 {
+                    this.isSending = true;
                     if (queue.Count == 0)
                     {
+                        this.isSending = false;
                         return;
                     }
                     MessageUnit unit = queue.Dequeue();
                     // dwData carries the MessageType so the receiver can rebuild the unit. cbData
-                    // is unit.Count, e.g. 3 for the text "abc".
+                    // is unit.Count, e.g. 4 for the text "abc" with its terminating null.
                     COPYDATASTRUCT cds = new COPYDATASTRUCT
                     {
                         dwData = (IntPtr)((int)unit.MessageType),
@@ -281,8 +288,8 @@ namespace IxteRix.ProcessMessageManagement
                         Marshal.FreeHGlobal(data);
                     }
                     this.DealSendMessage(window);
+                    this.isSending = false;
                 }
-                this.isSending = false;
             }
             );
             task1.Wait();
@@ -296,33 +303,42 @@ namespace IxteRix.ProcessMessageManagement
         /// </summary>
         private void DealReceiveMessage()
         {
-            // Only one dispatch task runs at a time; this flag is checked before any lock is
-            // taken.
-            if (isDealReceive)
+            // Only one dispatch task runs at a time; the flag is checked and set under receiveSync.
+            lock (receiveSync)
             {
-                return;
-            }
-            if (this.ReceiveCollection.Count == 0)
-            {
-                return;
+                if (isDealReceive)
+                {
+                    return;
+                }
+                if (this.ReceiveCollection.Count == 0)
+                {
+                    return;
+                }
+                this.isDealReceive = true;
             }
             // Each task raises OnReceive for one unit. The continuation then calls back in for the
-            // next unit until a call finds the queue empty.
+            // next unit until a call finds the queue empty, also after a handler has thrown.
             Task.Factory.StartNew(() =>
             {
-                this.isDealReceive = true;
-                lock (receiveSync)
+                try
                 {
-                    if (this.ReceiveCollection.Count == 0)
+                    MessageUnit unit;
+                    lock (receiveSync)
                     {
-                        return;
+                        if (this.ReceiveCollection.Count == 0)
+                        {
+                            return;
+                        }
+                        unit = this.ReceiveCollection.Dequeue();
                     }
-                    var unit = this.ReceiveCollection.Dequeue();
-                    // Handlers run while receiveSync is held, so HandleMessages cannot enqueue
-                    // until the handler returns.
+                    // Handlers run outside receiveSync, so HandleMessages can enqueue while a
+                    // handler waits for the UI thread.
                     this.OnReceive?.Invoke(this, new ReceiveEventArgs(unit));
                 }
-                this.isDealReceive = false;
+                finally
+                {
+                    this.isDealReceive = false;
+                }
             }).ContinueWith((task) =>
             {
                 this.DealReceiveMessage();

@@ -41,20 +41,26 @@ namespace IxteRix.Tests
         }
 
         /// <summary>
-        /// Hands HandleMessages a WM_COPYDATA as another process would send it and waits for OnReceive.
+        /// Builds the COPYDATASTRUCT from the unit as DealSendMessage does and hands HandleMessages the
+        /// copy that Windows gives the receiver: cbData bytes, here followed by bytes that are no null.
         /// </summary>
-        private static MessageUnit Receive(int msg, string text, MessageType type)
+        private static void Post(ProcessMessageManager manager, int msg, MessageUnit unit)
         {
-            ProcessMessageManager manager = new ProcessMessageManager();
-            MessageUnit received = null;
-            ManualResetEventSlim done = new ManualResetEventSlim();
-            manager.OnReceive += (sender, e) => { received = e.MessageUnit; done.Set(); };
+            IntPtr ansi = Marshal.StringToHGlobalAnsi(unit.GetMsg());
+            byte[] copy = new byte[unit.Count + 8];
+            Marshal.Copy(ansi, copy, 0, (int)unit.Count);
+            Marshal.FreeHGlobal(ansi);
+            for (long i = unit.Count; i < copy.Length - 1; i++)
+            {
+                copy[i] = (byte)'X';
+            }
             COPYDATASTRUCT cds = new COPYDATASTRUCT
             {
-                dwData = (IntPtr)(int)type,
-                cbData = text.Length,
-                lpData = Marshal.StringToHGlobalAnsi(text)
+                dwData = (IntPtr)(int)unit.MessageType,
+                cbData = (int)unit.Count,
+                lpData = Marshal.AllocHGlobal(copy.Length)
             };
+            Marshal.Copy(copy, 0, cds.lpData, copy.Length);
             IntPtr lParam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(COPYDATASTRUCT)));
             try
             {
@@ -62,38 +68,104 @@ namespace IxteRix.Tests
                 bool handled = true;
                 manager.HandleMessages((IntPtr)9, msg, IntPtr.Zero, lParam, ref handled);
                 Assert.False(handled);
-                done.Wait(TimeSpan.FromSeconds(msg == 74 ? 10 : 1));
             }
             finally
             {
                 Marshal.FreeHGlobal(cds.lpData);
                 Marshal.FreeHGlobal(lParam);
             }
+        }
+
+        /// <summary>
+        /// Posts one unit to a new manager and waits for OnReceive.
+        /// </summary>
+        private static MessageUnit Receive(int msg, MessageUnit unit)
+        {
+            ProcessMessageManager manager = new ProcessMessageManager();
+            MessageUnit received = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            manager.OnReceive += (sender, e) => { received = e.MessageUnit; done.Set(); };
+            Post(manager, msg, unit);
+            done.Wait(TimeSpan.FromSeconds(msg == 74 ? 10 : 1));
             return received;
         }
 
         [Fact]
         public void CopyDataMessage_RaisesOnReceiveWithTextAndType()
         {
-            MessageUnit unit = Receive(74, "{\"CommandType\":1}", MessageType.Json);
+            MessageUnit unit = Receive(74, new MessageUnit("{\"CommandType\":1}", MessageType.Json));
 
             Assert.NotNull(unit);
             Assert.Equal("{\"CommandType\":1}", unit.Text);
             Assert.Equal(MessageType.Json, unit.MessageType);
             Assert.Equal((IntPtr)9, unit.Target);
+            Assert.Equal("申报 abc", Receive(74, new MessageUnit("申报 abc")).Text);
+        }
+
+        [Fact]
+        public void AHandlerThatThrows_DoesNotStopLaterMessages()
+        {
+            ProcessMessageManager manager = new ProcessMessageManager();
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            int calls = 0;
+            manager.OnReceive += (sender, e) =>
+            {
+                if (Interlocked.Increment(ref calls) == 1)
+                {
+                    throw new InvalidOperationException(e.MessageUnit.Text);
+                }
+                done.Set();
+            };
+
+            Post(manager, 74, new MessageUnit("first"));
+            Thread.Sleep(200);
+            Post(manager, 74, new MessageUnit("second"));
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void AHandlerWaitingForTheUiThread_LetsItReceiveMeanwhile()
+        {
+            ProcessMessageManager manager = new ProcessMessageManager();
+            ManualResetEventSlim started = new ManualResetEventSlim();
+            ManualResetEventSlim uiFree = new ManualResetEventSlim();
+            ManualResetEventSlim second = new ManualResetEventSlim();
+            bool sawUi = false;
+            int calls = 0;
+            manager.OnReceive += (sender, e) =>
+            {
+                if (Interlocked.Increment(ref calls) == 1)
+                {
+                    started.Set();
+                    sawUi = uiFree.Wait(TimeSpan.FromSeconds(5));
+                }
+                else
+                {
+                    second.Set();
+                }
+            };
+
+            Post(manager, 74, new MessageUnit("first"));
+            Assert.True(started.Wait(TimeSpan.FromSeconds(10)));
+            Post(manager, 74, new MessageUnit("second"));
+            uiFree.Set();
+
+            Assert.True(second.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(sawUi);
         }
 
         [Fact]
         public void OtherMessageNumbers_ArePassedOver()
         {
-            Assert.Null(Receive(75, "hello", MessageType.Text));
+            Assert.Null(Receive(75, new MessageUnit("hello")));
         }
 
         [Fact]
         public void BinaryAndJsonUnits_GiveBackTheirContent()
         {
             byte[] bytes = { 0, 1, 2, 250, 255 };
-            MessageUnit binary = Receive(74, Convert.ToBase64String(bytes), MessageType.Binary);
+            MessageUnit binary = Receive(74, new MessageUnit(bytes));
             Assert.Equal(bytes, binary.Buffer);
             Assert.Null(binary.GetObject());
 
