@@ -47,8 +47,9 @@ namespace IxteRix.Common
             string[] files = Directory.GetFiles(path);
             string[] folders = Directory.GetDirectories(path);
 
-            // Replace strips every occurrence of root's text, not only the leading one.
-            string path2 = path.Replace(root, "");
+            // Replace strips every occurrence of root's text, not only the leading one. Entry names
+            // use "/" and do not start with one.
+            string path2 = path.Replace(root, "").Replace(@"\", @"/").TrimStart('/');
             if (path2 != "")
                 path2 = path2.Replace(@"//", @"/") + @"/";
 
@@ -74,7 +75,7 @@ namespace IxteRix.Common
             // archive.
             foreach (string folder in folders)
             {
-                ZipEntry entry = new ZipEntry(folder.Replace(root, "").Replace(@"//", @"/") + @"/");
+                ZipEntry entry = new ZipEntry(folder.Replace(root, "").Replace(@"\", @"/").TrimStart('/').Replace(@"//", @"/") + @"/");
                 s.PutNextEntry(entry);
                 CompressDirectory(root, folder, s, buffer);
             }
@@ -332,77 +333,80 @@ namespace IxteRix.Common
         public static List<string> unshfkZipFile(string TargetFile, string fileDir, bool flag = false)
         {
             List<string> filelist = new List<string>();
-            var s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));
-            if (flag)
+            using (var s = new ZipInputStream(File.OpenRead(TargetFile.Trim())))
             {
-                s.Password = RsaPassword;
-            }
-            ZipEntry theEntry;
-            string rootDir = fileDir;
-            string NRootfile = "";
-            while ((theEntry = s.GetNextEntry()) != null)
-            {
-                // Entries that resolve outside fileDir are skipped.
-                if (!IsWithin(fileDir + "\\", fileDir + "\\" + theEntry.Name))
-                    continue;
-                if (!"/".Equals(theEntry.Name))
+                if (flag)
                 {
-                    // NRootfile is the first folder segment: "a\b" gives "a\" with a trailing
-                    // backslash, while "a" stays "a".
-                    NRootfile = Path.GetDirectoryName(theEntry.Name);
-                    if (NRootfile.IndexOf("\\") >= 0)
+                    s.Password = RsaPassword;
+                }
+                ZipEntry theEntry;
+                string rootDir = fileDir;
+                string NRootfile = "";
+                while ((theEntry = s.GetNextEntry()) != null)
+                {
+                    // Entries that resolve outside fileDir are skipped.
+                    if (!IsWithin(fileDir + "\\", fileDir + "\\" + theEntry.Name))
+                        continue;
+                    if (!"/".Equals(theEntry.Name))
                     {
-                        NRootfile = NRootfile.Substring(0, NRootfile.IndexOf("\\") + 1);
-                    }
-                    string directoryName = Path.GetDirectoryName(theEntry.Name);
-                    string fileName = Path.GetFileName(theEntry.Name);
+                        // NRootfile is the first folder segment: "a\b" gives "a\" with a trailing
+                        // backslash, while "a" stays "a".
+                        NRootfile = Path.GetDirectoryName(theEntry.Name);
+                        if (NRootfile.IndexOf("\\") >= 0)
+                        {
+                            NRootfile = NRootfile.Substring(0, NRootfile.IndexOf("\\") + 1);
+                        }
+                        string directoryName = Path.GetDirectoryName(theEntry.Name);
+                        string fileName = Path.GetFileName(theEntry.Name);
 
-                    if (directoryName != "")
-                    {
-                        if (!Directory.Exists(fileDir + "\\" + directoryName))
+                        if (directoryName != "")
                         {
                             rootDir = fileDir + "\\" + directoryName;
-                            Directory.CreateDirectory(rootDir);
+                            if (!Directory.Exists(rootDir))
+                            {
+                                Directory.CreateDirectory(rootDir);
+                            }
                         }
-                    }
-                    else if (directoryName == "" && fileName != "")
-                    {
-                        rootDir = fileDir;
-                        filelist.Add(fileName);
-                    }
-                    else if (directoryName != "" && fileName != "" && directoryName.IndexOf("\\") > 0)
-                    {
-                        rootDir = fileDir + "\\" + directoryName;
-                    }
-                    // A single-level folder always sets rootDir here, even when that folder
-                    // already existed.
-                    if (directoryName == NRootfile)
-                    {
-                        rootDir = fileDir + "\\" + NRootfile;
-                    }
-                    if (fileName != String.Empty)
-                    {
-                        FileStream streamWriter = File.Create(rootDir + "\\" + fileName);
-
-                        int size = 2048;
-                        byte[] data = new byte[2048];
-                        while (true)
+                        else if (directoryName == "" && fileName != "")
                         {
-                            size = s.Read(data, 0, data.Length);
-                            if (size > 0)
+                            rootDir = fileDir;
+                            filelist.Add(fileName);
+                        }
+                        else if (directoryName != "" && fileName != "" && directoryName.IndexOf("\\") > 0)
+                        {
+                            rootDir = fileDir + "\\" + directoryName;
+                        }
+                        // A single-level folder always sets rootDir here, even when that folder
+                        // already existed.
+                        if (directoryName == NRootfile)
+                        {
+                            rootDir = fileDir + "\\" + NRootfile;
+                        }
+                        if (fileName != String.Empty)
+                        {
+                            using (FileStream streamWriter = File.Create(rootDir + "\\" + fileName))
                             {
-                                streamWriter.Write(data, 0, size);
-                            }
-                            else
-                            {
-                                break;
+                                int size = 2048;
+                                byte[] data = new byte[2048];
+                                while (true)
+                                {
+                                    size = s.Read(data, 0, data.Length);
+                                    if (size > 0)
+                                    {
+                                        streamWriter.Write(data, 0, size);
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
+                                }
+                                streamWriter.Close();
                             }
                         }
-                        streamWriter.Close();
                     }
                 }
+                s.Close();
             }
-            s.Close();
             return filelist;
         }
 
@@ -413,72 +417,75 @@ namespace IxteRix.Common
         public static List<string> unZipFile(string TargetFile, string fileDir, bool flag = false)
         {
             List<string> filelist = new List<string>();
-            var s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));
-            if(flag)
+            using (var s = new ZipInputStream(File.OpenRead(TargetFile.Trim())))
             {
-                s.Password = RsaPassword;
-            }
-            ZipEntry theEntry;
-            string rootDir = fileDir;
-            string NRootfile = "";
-            while ((theEntry = s.GetNextEntry()) != null)
-            {
-                if (!IsWithin(fileDir + "\\", fileDir + "\\" + theEntry.Name))
-                    continue;
-                if (!"/".Equals(theEntry.Name))
+                if(flag)
                 {
-                    NRootfile = Path.GetDirectoryName(theEntry.Name);
-                    if (NRootfile.IndexOf("\\") >= 0)
+                    s.Password = RsaPassword;
+                }
+                ZipEntry theEntry;
+                string rootDir = fileDir;
+                string NRootfile = "";
+                while ((theEntry = s.GetNextEntry()) != null)
+                {
+                    if (!IsWithin(fileDir + "\\", fileDir + "\\" + theEntry.Name))
+                        continue;
+                    if (!"/".Equals(theEntry.Name))
                     {
-                        NRootfile = NRootfile.Substring(0, NRootfile.IndexOf("\\") + 1);
-                    }
-                    string directoryName = Path.GetDirectoryName(theEntry.Name);
-                    string fileName = Path.GetFileName(theEntry.Name);
+                        NRootfile = Path.GetDirectoryName(theEntry.Name);
+                        if (NRootfile.IndexOf("\\") >= 0)
+                        {
+                            NRootfile = NRootfile.Substring(0, NRootfile.IndexOf("\\") + 1);
+                        }
+                        string directoryName = Path.GetDirectoryName(theEntry.Name);
+                        string fileName = Path.GetFileName(theEntry.Name);
 
-                    if (directoryName != "")
-                    {
-                        if (!Directory.Exists(fileDir + "\\" + directoryName))
+                        if (directoryName != "")
                         {
                             rootDir = fileDir + "\\" + directoryName;
-                            Directory.CreateDirectory(rootDir);
+                            if (!Directory.Exists(rootDir))
+                            {
+                                Directory.CreateDirectory(rootDir);
+                            }
                         }
-                    }
-                    else if (directoryName == "" && fileName != "") 
-                    {
-                        rootDir = fileDir; 
-                        filelist.Add(fileName);
-                    }
-                    else if (directoryName != "" && fileName != "" && directoryName.IndexOf("\\") > 0) 
-                    {
-                        rootDir = fileDir + "\\" + directoryName;
-                    }
-                    if(directoryName == NRootfile) 
-                    {
-                        rootDir = fileDir + "\\" + NRootfile;
-                    }
-                    if (fileName != String.Empty)
-                    {
-                        FileStream streamWriter = File.Create(rootDir + "\\" + fileName);
-
-                        int size = 2048;
-                        byte[] data = new byte[2048];
-                        while (true)
+                        else if (directoryName == "" && fileName != "") 
                         {
-                            size = s.Read(data, 0, data.Length);
-                            if (size > 0)
+                            rootDir = fileDir; 
+                            filelist.Add(fileName);
+                        }
+                        else if (directoryName != "" && fileName != "" && directoryName.IndexOf("\\") > 0) 
+                        {
+                            rootDir = fileDir + "\\" + directoryName;
+                        }
+                        if(directoryName == NRootfile) 
+                        {
+                            rootDir = fileDir + "\\" + NRootfile;
+                        }
+                        if (fileName != String.Empty)
+                        {
+                            using (FileStream streamWriter = File.Create(rootDir + "\\" + fileName))
                             {
-                                streamWriter.Write(data, 0, size);
-                            }
-                            else
-                            {
-                                break;
+                                int size = 2048;
+                                byte[] data = new byte[2048];
+                                while (true)
+                                {
+                                    size = s.Read(data, 0, data.Length);
+                                    if (size > 0)
+                                    {
+                                        streamWriter.Write(data, 0, size);
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
+                                }
+                                streamWriter.Close();
                             }
                         }
-                        streamWriter.Close();
                     }
                 }
+                s.Close();
             }
-            s.Close();
             return filelist;
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -108,10 +109,9 @@ namespace IxteRix.Common
                 // Cleared on each pass so a folder from an earlier shortcut that lacked the
                 // dependencies does not carry over.
                 sbTssbPath.Clear();
-                // Index 4 is the shortcut name only when the desktop lies three levels below the
-                // drive root. For example, C:\Users\Public\Desktop\Name.lnk splits into C:, Users,
-                // Public, Desktop and Name.
-                if (item.Contains(".lnk") && item.Substring(0, item.LastIndexOf(".")).Trim().Split('\\')[4].Trim() == tssbName) //指定目录的快捷方式
+                // The last part is the shortcut name, however deep the desktop lies. For example,
+                // C:\Users\Public\Desktop\Name.lnk splits into C:, Users, Public, Desktop and Name.
+                if (item.Contains(".lnk") && item.Substring(0, item.LastIndexOf(".")).Trim().Split('\\').Last().Trim() == tssbName) //指定目录的快捷方式
                 {
                     //根据快捷获取软链api目录
                     string link = GetPathBylink(item);
@@ -193,8 +193,8 @@ namespace IxteRix.Common
                         for (var i = 0; i < xnl.Count; i++)
                         {
                             // Returns the value of the first appSettings entry whose key is
-                            // Sb_Version.
-                            if ("Sb_Version".Equals(xnl[i].Attributes["key"].Value))
+                            // Sb_Version; comments and entries without a key are passed over.
+                            if (xnl[i].Attributes?["key"] != null && "Sb_Version".Equals(xnl[i].Attributes["key"].Value))
                             {
                                 return xnl[i].Attributes["value"].Value;
                             }
@@ -211,8 +211,9 @@ namespace IxteRix.Common
             }
             catch (Exception ex)
             {
-                // On any failure the exception message is returned in place of a version string.
-                return ex.Message;
+                // A config that cannot be read counts as no version installed.
+                LogHelper.LogError(ex);
+                return "0.0.0.0";
             }
 
             // Reached when the config has no Sb_Version entry.

@@ -102,9 +102,8 @@ namespace IxteRix.Common
             {
                 double dpix = gs.DpiX / DpiPercent;
                 double dpiy = gs.DpiY / DpiPercent;
-                // Divides by the vertical factor, which equals the horizontal one only when both
-                // DPIs match. For example, 1920 pixels at 144 dpi gives 1280.
-                dScreenWidth = myScreen.Bounds.Width / dpiy;
+                // Divides by the horizontal factor. For example, 1920 pixels at 144 dpi gives 1280.
+                dScreenWidth = myScreen.Bounds.Width / dpix;
             }
             return dScreenWidth;
         }

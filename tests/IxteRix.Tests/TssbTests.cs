@@ -13,12 +13,12 @@ namespace IxteRix.Tests
         {
             using (TestFolder folder = new TestFolder())
             {
-                folder.Write("TSSB.exe.config", "<configuration><appSettings><add key='Other' value='x'/><add key='Sb_Version' value='2.1.0.5'/></appSettings></configuration>");
+                folder.Write("TSSB.exe.config", "<configuration><appSettings><!-- 版本 --><add value='y'/><add key='Other' value='x'/><add key='Sb_Version' value='2.1.0.5'/></appSettings></configuration>");
                 Tssb tssb = new Tssb();
 
                 Assert.Equal("2.1.0.5", tssb.getVersion(folder.Path));
                 Assert.Equal("0.0.0.0", tssb.getVersion(""));
-                Assert.Contains("TSSB.exe.config", tssb.getVersion(Path.Combine(folder.Path, "missing")));
+                Assert.Equal("0.0.0.0", tssb.getVersion(Path.Combine(folder.Path, "missing")));
             }
         }
 
