@@ -162,8 +162,8 @@ namespace IxteRix
         public string BGDDecrypt(string acceptMsg)
         {
             JObject inputObj = JObject.Parse(acceptMsg);
-            string path = System.Environment.CurrentDirectory;
-            path = path + @"\JsHelper.dll";
+            string path = AppDomain.CurrentDomain.BaseDirectory;
+            path = path + @"JsHelper.dll";
             try
             {
                 string Result = CommonTypeAndFunctions.BGDDecrypt(ref path, (string)inputObj["path"], (string)inputObj["proCode"], (string)inputObj["finalNum"]);
@@ -171,7 +171,7 @@ namespace IxteRix
             }
             catch (Exception e)
             {
-                return "{\"code\":\"0\",\"Msg\":\"" + e.Message + "\",\"path\":" + JsonConvert.ToString(path) + "}";
+                return "{\"code\":\"0\",\"Msg\":" + JsonConvert.ToString(e.Message) + ",\"path\":" + JsonConvert.ToString(path) + "}";
             }
         }
 
@@ -214,7 +214,7 @@ namespace IxteRix
             }
             catch (Exception e)
             {
-                return "{\"code\":\"0\",\"Msg\":\"" + e.Message + "\"}";
+                return "{\"code\":\"0\",\"Msg\":" + JsonConvert.ToString(e.Message) + "}";
             }
         }
 
@@ -267,7 +267,11 @@ namespace IxteRix
                 }
                 else if (type == 11)
                 {
-                    updateXml(dicRequest);
+                    string saved = updateXml(dicRequest);
+                    if (saved != "")
+                    {
+                        return saved;
+                    }
                 }
                 else if (type == 12)
                 {
@@ -580,8 +584,8 @@ namespace IxteRix
         {
             JObject jResult = new JObject();
             JObject jResults = new JObject();
-            jResults["isUpdate"] = FrameworkInfomation.SysNewVersion;
-            jResults["version"] = FrameworkInfomation.SysIsUpdate;
+            jResults["isUpdate"] = FrameworkInfomation.SysIsUpdate;
+            jResults["version"] = FrameworkInfomation.SysNewVersion;
             jResult["code"] = 1;
             jResult["res"] = jResults;
             return jResult.ToString();
@@ -662,9 +666,10 @@ namespace IxteRix
                 }
                 return "";
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return "";
+                LogHelper.LogError(ex);
+                return "{\"code\":\"0\",\"Msg\":" + JsonConvert.ToString(ex.Message) + "}";
             }
         }
 
@@ -811,7 +816,7 @@ namespace IxteRix
 
         private void Remote()
         {
-            Process.Start(new ProcessStartInfo(System.Environment.CurrentDirectory + "\\Plugins\\ToDesk_Lite.exe"));
+            Process.Start(new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + "Plugins\\ToDesk_Lite.exe"));
         }
 
         private string getauthToken()

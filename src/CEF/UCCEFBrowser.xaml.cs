@@ -24,7 +24,11 @@ namespace IxteRix.CEF
         public static readonly DependencyProperty AddressProperty = DependencyProperty.Register("Address", typeof(string),
             typeof(UCCEFBrowser), new PropertyMetadata(string.Empty, (d, e) => {
                 var browser = (UCCEFBrowser)d;
-                browser.chromiumWebBrowser.Load((string)e.NewValue);
+                // CreatePostRequest sets Address itself and then loads the POST, so no GET goes out.
+                if (!browser.isPostLoading)
+                {
+                    browser.chromiumWebBrowser.Load((string)e.NewValue);
+                }
             }));
 
         public string Address {
@@ -60,6 +64,7 @@ namespace IxteRix.CEF
         }
 
         ChromiumWebBrowser chromiumWebBrowser;
+        private bool isPostLoading;
      
         private void Browser_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
         {
@@ -81,6 +86,7 @@ namespace IxteRix.CEF
                 // 0.32 at 192 DPI (ratio 2), so each of these DPI values takes a different branch
                 // below.
                 var zoomLev = Math.Log(1.25, (tagGraphics.DpiX / 96));
+                tagGraphics.Dispose();
                 if (zoomLev >= 1)
                 {
                     chromiumWebBrowser.SetZoomLevel(1.22);
@@ -165,12 +171,19 @@ namespace IxteRix.CEF
             if (Directory.Exists(string.IsNullOrEmpty(tempPath) ? @"IxteRix\Caches" : Path.Combine(tempPath, @"IxteRix", "Caches")))
             {
                 // Deletes only files directly inside Caches and leaves subfolders alone. This runs
-                // before Cef.Initialize, so the engine does not yet have these files open.
+                // before Cef.Initialize, so this engine does not yet have these files open; a file
+                // that another running instance holds open is left in place.
                 DirectoryInfo dicinfo = new DirectoryInfo(string.IsNullOrEmpty(tempPath) ? @"IxteRix\Caches" : Path.Combine(tempPath, @"IxteRix", "Caches"));
                 var files = dicinfo.GetFiles();
                 foreach (FileSystemInfo fsi in files)
                 {
-                    File.Delete(fsi.FullName);
+                    try
+                    {
+                        File.Delete(fsi.FullName);
+                    }
+                    catch (IOException)
+                    {
+                    }
                 }
             }
             // The cookie manager can only be used after the CEF context exists, so its storage
@@ -221,8 +234,9 @@ namespace IxteRix.CEF
         private void CreatePostRequest(string url, string postData)
         {
             IFrame frame = chromiumWebBrowser.GetMainFrame();
-            // Setting Address also runs the property callback, which calls Load with this url.
+            isPostLoading = true;
             Address = url;
+            isPostLoading = false;
             var request = frame.CreateRequest(true);
             request.Method = "POST";
             request.Url = url;
