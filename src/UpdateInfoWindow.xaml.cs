@@ -144,8 +144,9 @@ namespace IxteRix
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                IxteRix.Common.LogHelper.LogError(ex);
             }
         }
 
@@ -218,11 +219,18 @@ namespace IxteRix
                     File.Delete(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip");
                 }
                 catch (Exception) { }
-                StartProcess(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.UpdateSysAppName, pc);
-                this.Close();
+                if (StartProcess(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.UpdateSysAppName, pc))
+                {
+                    this.Close();
+                }
+                else
+                {
+                    load_bd.Visibility = Visibility.Visible;
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                IxteRix.Common.LogHelper.LogError(ex);
                 load_bd.Visibility = Visibility.Visible;
                 return;
             }
@@ -231,7 +239,7 @@ namespace IxteRix
         public void GetObjectPartly2(string bucketName, string key, string localFilePath, long fileLength)
         {
             labInfo.Text = "正在准备下载升级文件";
-            using (FileStream fs = new FileStream(localFilePath, FileMode.OpenOrCreate))
+            using (FileStream fs = new FileStream(localFilePath, FileMode.Create))
             {
                 BufferedStream bs = new BufferedStream(fs);
                 int partCount = AliOss.CalPartCount(fileLength, 102400L);

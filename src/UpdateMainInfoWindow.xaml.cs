@@ -36,21 +36,28 @@ namespace IxteRix
         /// </summary>
         public void update()
         {
-            System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
-
-            string xmlstr = AliOss.GetObject(FrameworkInfomation.BucketName, "HSZS/IxteRix_" + FrameworkInfomation.SysNewVersion + "/" + FrameworkInfomation.GetXmlInfoFileName).Trim();
-
-            xmlDocument.LoadXml(xmlstr);
-
-            dsSysVarHead = AliOss.ConvertXMLToDataSet(xmlDocument, "head", "");
-
-            dsSysVar = AliOss.ConvertXMLToDataSet(xmlDocument, "data", "row[@id='hszs_version']");
-
-
-            if (dsSysVarHead != null && dsSysVarHead.Tables.Count > 0 && dsSysVar != null && dsSysVar.Tables.Count > 0)
+            try
             {
-                LoadingData();
-                return;
+                System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
+
+                string xmlstr = AliOss.GetObject(FrameworkInfomation.BucketName, "HSZS/IxteRix_" + FrameworkInfomation.SysNewVersion + "/" + FrameworkInfomation.GetXmlInfoFileName).Trim();
+
+                xmlDocument.LoadXml(xmlstr);
+
+                dsSysVarHead = AliOss.ConvertXMLToDataSet(xmlDocument, "head", "");
+
+                dsSysVar = AliOss.ConvertXMLToDataSet(xmlDocument, "data", "row[@id='hszs_version']");
+
+
+                if (dsSysVarHead != null && dsSysVarHead.Tables.Count > 0 && dsSysVar != null && dsSysVar.Tables.Count > 0)
+                {
+                    LoadingData();
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.LogError(ex);
             }
         }
 
@@ -77,7 +84,10 @@ namespace IxteRix
 
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                LogHelper.LogError(ex);
+            }
         }
 
         private void ProgressBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -140,12 +150,18 @@ namespace IxteRix
 
 
 
-                StartProcess(FrameworkInfomation.AppBases + FrameworkInfomation.UpdateSysAppName, new object[] { FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName, System.Diagnostics.Process.GetCurrentProcess().ProcessName, FrameworkInfomation.AppBases + "IxteRix.exe", FrameworkInfomation.SysNewVersion });
-
-                Close();
+                if (StartProcess(FrameworkInfomation.AppBases + FrameworkInfomation.UpdateSysAppName, new object[] { FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName, System.Diagnostics.Process.GetCurrentProcess().ProcessName, FrameworkInfomation.AppBases + "IxteRix.exe", FrameworkInfomation.SysNewVersion }))
+                {
+                    Close();
+                }
+                else
+                {
+                    this.load_bd.Visibility = Visibility.Visible;
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.LogError(ex);
                 this.load_bd.Visibility = Visibility.Visible;
             }
         }
@@ -162,7 +178,7 @@ namespace IxteRix
         {
             this.labInfo.Text = "正在准备下载升级文件";
 
-            using (FileStream fs = new FileStream(localFilePath, FileMode.OpenOrCreate))
+            using (FileStream fs = new FileStream(localFilePath, FileMode.Create))
             {
                 BufferedStream stream = new BufferedStream(fs);
                 const int partSize = 1024 * 100;

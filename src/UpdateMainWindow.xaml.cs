@@ -20,7 +20,7 @@ namespace IxteRix
         public UpdateMainWindow()
         {
             InitializeComponent();
-            this.newVersionText.Text = "2.1.21.1220";
+            this.newVersionText.Text = CommonTypeAndFunctions.config("hszs_version");
             this.opDateText.Text = CommonTypeAndFunctions.config("hszs_opdate");
 
             Loaded += MainWindow_Loaded;
@@ -38,15 +38,22 @@ namespace IxteRix
 
         public void update()
         {
-            string fileName = String.Format("HSZS/IxteRix_" + FrameworkInfomation.SysNewVersion + "/" + FrameworkInfomation.GetXmlInfoFileName);
-            XmlDocument xml = new XmlDocument();
-            xml.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, fileName).Trim());
-            dsSysVarHead = AliOss.ConvertXMLToDataSet(xml, "head", "");
-            dsSysVar = AliOss.ConvertXMLToDataSet(xml, "data", "row[@id='hszs_version']");
-
-            if (dsSysVarHead != null && dsSysVarHead.Tables.Count > 0 && dsSysVar != null && dsSysVar.Tables.Count > 0)
+            try
             {
-                LoadingData();
+                string fileName = String.Format("HSZS/IxteRix_" + FrameworkInfomation.SysNewVersion + "/" + FrameworkInfomation.GetXmlInfoFileName);
+                XmlDocument xml = new XmlDocument();
+                xml.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, fileName).Trim());
+                dsSysVarHead = AliOss.ConvertXMLToDataSet(xml, "head", "");
+                dsSysVar = AliOss.ConvertXMLToDataSet(xml, "data", "row[@id='hszs_version']");
+
+                if (dsSysVarHead != null && dsSysVarHead.Tables.Count > 0 && dsSysVar != null && dsSysVar.Tables.Count > 0)
+                {
+                    LoadingData();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.LogError(ex);
             }
 
         }
@@ -65,7 +72,7 @@ namespace IxteRix
             }
             catch (Exception ex)
             {
-
+                LogHelper.LogError(ex);
             }
 
         }
@@ -116,11 +123,19 @@ namespace IxteRix
 
                 object[] objArray22 = null;
                 objArray22 = new object[] { FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName, System.Diagnostics.Process.GetCurrentProcess().ProcessName, FrameworkInfomation.AppBases + "IxteRix.exe", FrameworkInfomation.SysNewVersion };
-                StartProcess(FrameworkInfomation.AppBases + FrameworkInfomation.UpdateSysAppName, objArray22);
-                this.Close();
+                if (StartProcess(FrameworkInfomation.AppBases + FrameworkInfomation.UpdateSysAppName, objArray22))
+                {
+                    this.Close();
+                }
+                else
+                {
+                    labInfo.Visibility = System.Windows.Visibility.Hidden;
+                    load_bd.Visibility = System.Windows.Visibility.Visible;
+                }
             }
             catch (Exception ex)
             {
+                LogHelper.LogError(ex);
                 labInfo.Visibility = System.Windows.Visibility.Hidden;
                 load_bd.Visibility = System.Windows.Visibility.Visible;
             }
@@ -141,7 +156,7 @@ namespace IxteRix
         public void GetObjectPartly2(string bucketName, string key, string localFilePath, long fileLength)
         {
             this.labInfo.Text = "正在准备下载升级文件...";
-            using (var fs = new FileStream(localFilePath, FileMode.OpenOrCreate))
+            using (var fs = new FileStream(localFilePath, FileMode.Create))
             {
                 var bufferedStream = new BufferedStream(fs);
 

@@ -100,11 +100,18 @@ namespace IxteRix
                 obj[0] = FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName;
                 obj[1] = "TSSB_BD.exe";
                 obj[2] = FrameworkInfomation.SbxtAppBase + "TSSB_BD.exe";
-                StartProcess(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.UpdateSysAppName, obj);
-                Close();
+                if (StartProcess(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.UpdateSysAppName, obj))
+                {
+                    Close();
+                }
+                else
+                {
+                    load_bd.Visibility = Visibility.Visible;
+                }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                LogHelper.LogError(ex);
                 load_bd.Visibility = Visibility.Visible;
             }
         }
@@ -119,7 +126,7 @@ namespace IxteRix
         public void GetObjectPartly2(string bucketName, string key, string localFilePath, long fileLength)
         {
             labInfo.Text = "正在准备下载升级文件";
-            using (FileStream fs = new FileStream(localFilePath, FileMode.OpenOrCreate))
+            using (FileStream fs = new FileStream(localFilePath, FileMode.Create))
             {
 
                 BufferedStream bs = new BufferedStream(fs);

@@ -82,7 +82,7 @@ namespace IxteRix
             {
                 double dpiX = g.DpiX / DpiPercent;
                 double dpiY = g.DpiY / DpiPercent;
-                width = screen.WorkingArea.Width / dpiY;
+                width = screen.WorkingArea.Width / dpiX;
             }
             return width;
         }
