@@ -376,8 +376,8 @@ namespace IxteRix.Common
                         {
                             rootDir = fileDir + "\\" + directoryName;
                         }
-                        // A single-level folder always sets rootDir here, even when that folder
-                        // already existed.
+                        // For a single-level folder NRootfile equals directoryName, so this gives
+                        // the same folder as above.
                         if (directoryName == NRootfile)
                         {
                             rootDir = fileDir + "\\" + NRootfile;
