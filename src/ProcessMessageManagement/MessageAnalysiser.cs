@@ -19,9 +19,9 @@ namespace IxteRix.ProcessMessageManagement
                 var jobject = JObject.Parse(text);
                 // Enum.Parse accepts both the enum name and the integer that MessageAssembler
                 // writes. A missing CommandType or a value it rejects goes to the catch below.
-                var messageType = (MessageCommand)Enum.Parse(typeof(MessageCommand), jobject["CommandType"].ToString());
+                var commandType = (MessageCommand)Enum.Parse(typeof(MessageCommand), jobject["CommandType"].ToString());
 
-                switch (messageType)
+                switch (commandType)
                 {
                     case MessageCommand.Notice:
                         return Newtonsoft.Json.JsonConvert.DeserializeObject<NoticeCommand>(text);

@@ -14,23 +14,23 @@ namespace IxteRix.ProcessMessageManagement
         /// <summary>
         /// Serialized JSON commands waiting for GetData, oldest first.
         /// </summary>
-        System.Collections.Generic.Queue<string> temp = new System.Collections.Generic.Queue<string>();
+        Queue<string> commandQueue = new Queue<string>();
 
         public void AddNotice(CommandNotice notice, IntPtr sender, string msg = null)
         {
             lock (_sync)
             {
-                dynamic demo = new ExpandoObject();
+                dynamic command = new ExpandoObject();
                 // CommandType and Notice are written as integers. MessageAnalysiser parses
                 // CommandType from that number and maps the other fields back onto the enums.
-                demo.CommandType = (int)MessageCommand.Notice;
-                demo.Notice = (int)notice;
+                command.CommandType = (int)MessageCommand.Notice;
+                command.Notice = (int)notice;
                 // A zero sender is replaced by this process's main window handle. That handle is
                 // itself zero when the process has no main window.
-                demo.Sender = sender == IntPtr.Zero ?
+                command.Sender = sender == IntPtr.Zero ?
                     Process.GetCurrentProcess().MainWindowHandle : sender;
-                demo.Msg = msg;
-                temp.Enqueue(Newtonsoft.Json.JsonConvert.SerializeObject(demo));
+                command.Msg = msg;
+                commandQueue.Enqueue(Newtonsoft.Json.JsonConvert.SerializeObject(command));
             }
         }
 
@@ -38,14 +38,14 @@ namespace IxteRix.ProcessMessageManagement
         {
             lock (_sync)
             {
-                LogHelper.LogInfo("消息窗口！\r\n句柄为：" + Process.GetCurrentProcess().MainWindowHandle.ToString() ?? "");
-                dynamic demo = new ExpandoObject();
-                demo.CommandType = (int)MessageCommand.Operation;
-                demo.Operation = (int)operation;
-                demo.Sender = sender == IntPtr.Zero ?
+                LogHelper.LogInfo("消息窗口！\r\n句柄为：" + Process.GetCurrentProcess().MainWindowHandle.ToString());
+                dynamic command = new ExpandoObject();
+                command.CommandType = (int)MessageCommand.Operation;
+                command.Operation = (int)operation;
+                command.Sender = sender == IntPtr.Zero ?
                      Process.GetCurrentProcess().MainWindowHandle : sender;
-                demo.Msg = msg;
-                temp.Enqueue(Newtonsoft.Json.JsonConvert.SerializeObject(demo));
+                command.Msg = msg;
+                commandQueue.Enqueue(Newtonsoft.Json.JsonConvert.SerializeObject(command));
             }
         }
 
@@ -53,7 +53,7 @@ namespace IxteRix.ProcessMessageManagement
         {
             lock (_sync)
             {
-                temp.Enqueue(Newtonsoft.Json.JsonConvert.SerializeObject(messageCommandBase));
+                commandQueue.Enqueue(Newtonsoft.Json.JsonConvert.SerializeObject(messageCommandBase));
             }
         }
 
@@ -61,7 +61,7 @@ namespace IxteRix.ProcessMessageManagement
         {
             lock (_sync)
             {
-                temp.Clear();
+                commandQueue.Clear();
             }
         }
 
@@ -73,9 +73,9 @@ namespace IxteRix.ProcessMessageManagement
         {
             lock (_sync)
             {
-                if (temp.Count > 0)
+                if (commandQueue.Count > 0)
                 {
-                    return temp.Dequeue();
+                    return commandQueue.Dequeue();
                 }
                 else
                 {

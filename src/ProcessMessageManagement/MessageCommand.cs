@@ -1,7 +1,5 @@
 using IxteRix.Common;
-using System; using System.Threading.Tasks;
-using System.Collections.Generic; using System.Threading; using System.IO;
-using System.Text; using System.Dynamic;
+using System;
 namespace IxteRix.ProcessMessageManagement
 {
     /// <summary>

@@ -40,10 +40,10 @@ namespace IxteRix.ProcessMessageManagement
         }
 
         /// <summary>
-        /// Used on receipt. initLenth keeps the byte count the sender declared, and it is stored
+        /// Used on receipt. initLength keeps the byte count the sender declared, and it is stored
         /// only for non-binary payloads.
         /// </summary>
-        public MessageUnit(String text, MessageType messageType, int initLenth) 
+        public MessageUnit(String text, MessageType messageType, int initLength) 
         {
             this.MessageType = messageType;
             if (messageType == MessageType.Binary)
@@ -53,7 +53,7 @@ namespace IxteRix.ProcessMessageManagement
             else
             {
                 this.Text = text;
-                this.InitLenth = initLenth;
+                this.InitLength = initLength;
             }
         }
 
@@ -83,7 +83,7 @@ namespace IxteRix.ProcessMessageManagement
 
         public String Text { get; set; }
 
-        public int InitLenth { get; set; }
+        public int InitLength { get; set; }
 
         public Int64 Count
         {

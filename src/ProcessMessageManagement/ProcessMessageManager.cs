@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
- using System.Collections.Specialized; using Newtonsoft.Json; using System.Windows.Interop;
 
 namespace IxteRix.ProcessMessageManagement
 {
