@@ -18,7 +18,7 @@ namespace IxteRix
         /// <summary>
         /// Device DPI divided by this gives the WPF scale, e.g. 144 DPI gives 1.5.
         /// </summary>
-        private const double DpiPercent = 96.0;
+        private const double StandardDpi = 96.0;
 
         public WindowTest()
         {
@@ -56,14 +56,14 @@ namespace IxteRix
         #region get screen height
         private double GetScreenHeight()
         {
-            IntPtr windowHander = new WindowInteropHelper(this).Handle;
-            Screen screen = Screen.FromHandle(windowHander);
+            IntPtr windowHandle = new WindowInteropHelper(this).Handle;
+            Screen screen = Screen.FromHandle(windowHandle);
 
             double height = 0.0;
-            using (Graphics g = Graphics.FromHwnd(windowHander))
+            using (Graphics g = Graphics.FromHwnd(windowHandle))
             {
-                double dpiX = g.DpiX / DpiPercent;
-                double dpiY = g.DpiY / DpiPercent;
+                double dpiX = g.DpiX / StandardDpi;
+                double dpiY = g.DpiY / StandardDpi;
                 // WorkingArea excludes the taskbar and is in device pixels.
                 height = screen.WorkingArea.Height / dpiY;
             }
@@ -74,14 +74,14 @@ namespace IxteRix
         #region get screen width
         private double GetScreenWidth()
         {
-            IntPtr windowHander = new WindowInteropHelper(this).Handle;
-            Screen screen = Screen.FromHandle(windowHander);
+            IntPtr windowHandle = new WindowInteropHelper(this).Handle;
+            Screen screen = Screen.FromHandle(windowHandle);
 
             double width = 0.0;
-            using (Graphics g = Graphics.FromHwnd(windowHander))
+            using (Graphics g = Graphics.FromHwnd(windowHandle))
             {
-                double dpiX = g.DpiX / DpiPercent;
-                double dpiY = g.DpiY / DpiPercent;
+                double dpiX = g.DpiX / StandardDpi;
+                double dpiY = g.DpiY / StandardDpi;
                 width = screen.WorkingArea.Width / dpiX;
             }
             return width;

@@ -35,16 +35,16 @@ namespace IxteRix.Common
             get
             {
 
-                IWebProxy aa = System.Net.WebRequest.DefaultWebProxy;
+                IWebProxy defaultProxy = System.Net.WebRequest.DefaultWebProxy;
                 // Reads the non-public WebProxy property of the default proxy wrapper to get the
                 // configured proxy address; only its host and port go to the OSS client.
-                System.Reflection.PropertyInfo pi = aa.GetType().GetProperty("WebProxy", BindingFlags.NonPublic | BindingFlags.Instance);
-                System.Net.WebProxy bb = pi.GetValue(aa, null) as System.Net.WebProxy;
-                if (bb.Address != null)
+                System.Reflection.PropertyInfo pi = defaultProxy.GetType().GetProperty("WebProxy", BindingFlags.NonPublic | BindingFlags.Instance);
+                System.Net.WebProxy webProxy = pi.GetValue(defaultProxy, null) as System.Net.WebProxy;
+                if (webProxy.Address != null)
                 {
                     ClientConfiguration conf = new ClientConfiguration();
-                    conf.ProxyHost = bb.Address.Host;
-                    conf.ProxyPort = bb.Address.Port;
+                    conf.ProxyHost = webProxy.Address.Host;
+                    conf.ProxyPort = webProxy.Address.Port;
                     return new OssClient(endpointUri, accessKeyId, accessKeySecret, conf);
                 }
                 else
@@ -113,7 +113,7 @@ namespace IxteRix.Common
                 // Both range ends are inclusive. For example, 0 to 1048575 fetches exactly the
                 // first 1 MiB.
                 getObjectRequest.SetRange(startPos, endPos);
-                OssObject sossObject = client.GetObject(getObjectRequest);
+                OssObject ossObject = client.GetObject(getObjectRequest);
                 Byte[] buffer = new byte[1024 * 1024];   //设置读取缓冲大小
                 int bytesRead = 0;
 
@@ -121,7 +121,7 @@ namespace IxteRix.Common
                 // fetched in any order.
                 bufferedStream.Seek(startPos, SeekOrigin.Begin);
 
-                ossStream = sossObject.Content;
+                ossStream = ossObject.Content;
 
                 while ((bytesRead = ossStream.Read(buffer, 0, buffer.Length)) > 0)
                 {
@@ -228,10 +228,10 @@ namespace IxteRix.Common
         public static void UnSysZip(object[] objPam)
         {
             // Needs at least two elements, and both are converted with ToString.
-            string FileToUpZip = objPam[0].ToString();
-            string ZipedFolder = objPam[1].ToString();
+            string fileToUnzip = objPam[0].ToString();
+            string extractFolder = objPam[1].ToString();
             FolderZip z = new FolderZip();
-            z.Extract(FileToUpZip, ZipedFolder, 4096);
+            z.Extract(fileToUnzip, extractFolder, 4096);
         }
 
         /// <summary>
@@ -263,9 +263,8 @@ namespace IxteRix.Common
                     // A node without children gives null rather than an empty DataSet.
                     if (xn != null && xn.ChildNodes.Count > 0)
                     {
-                        XmlTextReader reader = null; ;
                         DataSet ds = new DataSet();
-                        reader = new XmlTextReader(new StringReader(xn.OuterXml));
+                        XmlTextReader reader = new XmlTextReader(new StringReader(xn.OuterXml));
                         ds.ReadXml(reader);
                         return ds;
                     }

@@ -154,7 +154,7 @@ namespace IxteRix.Common
             {
                 using (ZipOutputStream s = new ZipOutputStream(ZipFile))
                 {
-                    ZipSetp(strDirectory, s, "");
+                    ZipStep(strDirectory, s, "");
                 }
             }
 
@@ -166,7 +166,7 @@ namespace IxteRix.Common
         /// <param name="strDirectory">想要压缩的文件夹的路径</param>
         /// <param name="s">压缩输出流（在递归过程中用到）</param>
         /// <param name="parentPath">原始档案或文件夹的父路径（将该路径从档案和文件夹的路径中去除剩下的是档案或文件夹的相</param>
-        private void ZipSetp(string strDirectory, ZipOutputStream s, string parentPath)
+        private void ZipStep(string strDirectory, ZipOutputStream s, string parentPath)
         {
             // strDirectory must not be empty, because its last character is read.
             if (strDirectory[strDirectory.Length - 1] != Path.DirectorySeparatorChar) strDirectory += Path.DirectorySeparatorChar;  //判断是否是"\"结尾，如果不是，则添加"\"  
@@ -227,7 +227,7 @@ namespace IxteRix.Common
                     {
                         s.Password = RsaPassword;
                     }
-                    ZipSetp(filenames, s);
+                    ZipStep(filenames, s);
                 }
             }
 
@@ -253,7 +253,7 @@ namespace IxteRix.Common
         /// </summary>
         /// <param name="filenames">待压缩的文件名</param>
         /// <param name="s">压缩输出流</param>
-        private void ZipSetp(string[] filenames, ZipOutputStream s)
+        private void ZipStep(string[] filenames, ZipOutputStream s)
         {
             foreach (string file in filenames)
             {

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WshScriptHost = IWshRuntimeLibrary.WshShell;
+using WshShell = IWshRuntimeLibrary.WshShell;
 using IWshShortcut = IWshRuntimeLibrary.IWshShortcut;
 
 namespace IxteRix.Common
@@ -36,7 +36,7 @@ namespace IxteRix.Common
         /// Adds only the files directly in strPath, not its subfolders. Throws if the folder is
         /// missing, so callers check that first.
         /// </summary>
-        private void GetUpdateFile(string strPath, List<string> listfile)
+        private void GetFolderFiles(string strPath, List<string> listfile)
         {
             DirectoryInfo dir = new DirectoryInfo(strPath);
             FileInfo[] files = dir.GetFiles();
@@ -67,11 +67,11 @@ namespace IxteRix.Common
             {
                 //桌面存在指定程序
 
-                WshScriptHost wshShellclass = new WshScriptHost();
-                IWshShortcut linkpathIws = (IWshShortcut)wshShellclass.CreateShortcut(linkpath);
+                WshShell wshShell = new WshShell();
+                IWshShortcut shortcut = (IWshShortcut)wshShell.CreateShortcut(linkpath);
 
                 //绝对路径
-                return linkpathIws.TargetPath;
+                return shortcut.TargetPath;
             }
             else
             {
@@ -94,13 +94,13 @@ namespace IxteRix.Common
             //公共桌面快捷方式
             if (Directory.Exists(GetAllUsersDesktopFolderPath()))
             {
-                GetUpdateFile(GetAllUsersDesktopFolderPath(), listfile);
+                GetFolderFiles(GetAllUsersDesktopFolderPath(), listfile);
             }
 
             //登录用户快捷方式
             if (Directory.Exists(Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory)))
             {
-                GetUpdateFile(Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), listfile);
+                GetFolderFiles(Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), listfile);
             }
 
             StringBuilder sbTssbPath = new StringBuilder();

@@ -13,7 +13,7 @@ namespace IxteRix.Common
         /// <summary>
         /// 标准dpi
         /// </summary>
-        const Double DpiPercent = 96.0;//dpi比例
+        const Double StandardDpi = 96.0;//dpi比例
 
         /// <summary>
         /// 获取自动计算后的宽度
@@ -63,7 +63,7 @@ namespace IxteRix.Common
                 float dpiy = gs.DpiY;
                 // Counts as changed only when both axes differ from 96. If one axis is at 96, the
                 // result is unchanged.
-                if (dpix != DpiPercent && dpiy != DpiPercent)
+                if (dpix != StandardDpi && dpiy != StandardDpi)
                 {
                     return true;
                 }
@@ -84,8 +84,8 @@ namespace IxteRix.Common
             System.Windows.Forms.Screen myScreen = System.Windows.Forms.Screen.FromHandle(IntPtr.Zero);
             using (Graphics gs = Graphics.FromHwnd(IntPtr.Zero))
             {
-                double dpix = gs.DpiX / DpiPercent;
-                double dpiy = gs.DpiY / DpiPercent;
+                double dpix = gs.DpiX / StandardDpi;
+                double dpiy = gs.DpiY / StandardDpi;
                 // For example, 1080 pixels at 120 dpi gives 1080/1.25 = 864.
                 dScreenHeight = myScreen.Bounds.Height / dpiy;
             }
@@ -100,8 +100,8 @@ namespace IxteRix.Common
             System.Windows.Forms.Screen myScreen = System.Windows.Forms.Screen.FromHandle(IntPtr.Zero);
             using (Graphics gs = Graphics.FromHwnd(IntPtr.Zero))
             {
-                double dpix = gs.DpiX / DpiPercent;
-                double dpiy = gs.DpiY / DpiPercent;
+                double dpix = gs.DpiX / StandardDpi;
+                double dpiy = gs.DpiY / StandardDpi;
                 // Divides by the horizontal factor. For example, 1920 pixels at 144 dpi gives 1280.
                 dScreenWidth = myScreen.Bounds.Width / dpix;
             }
