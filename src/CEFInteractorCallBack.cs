@@ -27,8 +27,8 @@ namespace IxteRix
         private readonly Window window;
         private CustomerServiceWindow customerServiceWindow;
         private MessageWindow messageWindow;
-        private UpdateInfoWindow updateinfo;
-        private UpdateWindow installInfo;
+        private UpdateInfoWindow updateInfoWindow;
+        private UpdateWindow installWindow;
 
         private readonly Dictionary<string, CEFWindow> cEFChildren = new Dictionary<string, CEFWindow>();
 
@@ -70,15 +70,15 @@ namespace IxteRix
 
         public void OpenRq(string url, string guid)
         {
-            CreateOrActiveteCEFWindow(url, guid, string.Empty, false);
+            CreateOrActivateCEFWindow(url, guid, string.Empty, false);
         }
 
         public void OpenRqWithPost(string url, string postData, string guid)
         {
-            CreateOrActiveteCEFWindow(url, guid, postData, false);
+            CreateOrActivateCEFWindow(url, guid, postData, false);
         }
 
-        private void CreateOrActiveteCEFWindow(string url, string guid, string postData, bool isRefresh)
+        private void CreateOrActivateCEFWindow(string url, string guid, string postData, bool isRefresh)
         {
             if (!string.IsNullOrEmpty(guid) && cEFChildren.ContainsKey(guid))
             {
@@ -132,7 +132,7 @@ namespace IxteRix
             }
         }
 
-        private void ActiveteMainWindow(string url, string postData, bool isRefresh)
+        private void ActivateMainWindow(string url, string postData, bool isRefresh)
         {
             Application.Current.Dispatcher.Invoke((Action<String>)(data =>
             {
@@ -231,11 +231,11 @@ namespace IxteRix
                 }
                 else if (type == 2)
                 {
-                    oppeTssb(dicRequest);
+                    openTssb(dicRequest);
                 }
                 else if (type == 3)
                 {
-                    updateSTXT(dicRequest);
+                    updateSBXT(dicRequest);
                 }
                 else if (type == 4)
                 {
@@ -279,7 +279,7 @@ namespace IxteRix
                 }
                 else if (type == 13)
                 {
-                    installNewSTXT(dicRequest);
+                    installNewSBXT(dicRequest);
                 }
                 else if (type == 14)
                 {
@@ -307,11 +307,11 @@ namespace IxteRix
             return msg;
         }
 
-        static int i = 0;
+        static int notificationCount = 0;
         public static List<Notification> _dialog = new List<Notification>();
 
 
-        static int j = 0;
+        static int notificationsCount = 0;
         public static List<Notifications> _dialogs = new List<Notifications>();
 
         /// <summary>
@@ -493,7 +493,7 @@ namespace IxteRix
             return Result;
         }
 
-        private void oppeTssb(Dictionary<string, string> dicResult)
+        private void openTssb(Dictionary<string, string> dicResult)
         {
             string type = dicResult["type"];
             string ver = dicResult["ver"];
@@ -524,32 +524,32 @@ namespace IxteRix
             tssb.InternalOpenTSSB(tssbPath);
         }
 
-        private void updateSTXT(Dictionary<string, string> dicResult)
+        private void updateSBXT(Dictionary<string, string> dicResult)
         {
             string type = dicResult["type"];
             string ver = dicResult["ver"];
             string areacode = dicResult["areaCode"];
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {
-                if (updateinfo == null || !updateinfo.IsLoaded)
+                if (updateInfoWindow == null || !updateInfoWindow.IsLoaded)
                 {
-                    updateinfo = new UpdateInfoWindow(type, ver, areacode);
-                    updateinfo.Show();
+                    updateInfoWindow = new UpdateInfoWindow(type, ver, areacode);
+                    updateInfoWindow.Show();
                 }
             }));
         }
 
-        private void installNewSTXT(Dictionary<string, string> dicResult)
+        private void installNewSBXT(Dictionary<string, string> dicResult)
         {
             string type = dicResult["type"];
             string ver = dicResult["ver"];
             string areacode = dicResult["areaCode"];
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {
-                if (installInfo == null || !installInfo.IsLoaded)
+                if (installWindow == null || !installWindow.IsLoaded)
                 {
-                    installInfo = new UpdateWindow(type, ver, areacode);
-                    installInfo.Show();
+                    installWindow = new UpdateWindow(type, ver, areacode);
+                    installWindow.Show();
                 }
             }));
         }
@@ -791,8 +791,8 @@ namespace IxteRix
             fs.Close();
 
             CommonTypeAndFunctions.checkuserToken(dicResult);
-            string Guid = FrameworkInfomation.AppGuid = CommonTypeAndFunctions.readfile(AppDataPath + @"\AppGuid.txt");
-            CommonTypeAndFunctions.PushLogs(JsonConvert.SerializeObject(new Dictionary<string, string>() { { "sjMc", "登录" }, { "appGuid", Guid }, { "userId", FrameworkInfomation.yhuuid }, { "xzqhszDm", FrameworkInfomation.areaCode }, { "appVersion", FrameworkInfomation.SysVersion }, { "note", "" } }), Token);
+            string appGuid = FrameworkInfomation.AppGuid = CommonTypeAndFunctions.readfile(AppDataPath + @"\AppGuid.txt");
+            CommonTypeAndFunctions.PushLogs(JsonConvert.SerializeObject(new Dictionary<string, string>() { { "sjMc", "登录" }, { "appGuid", appGuid }, { "userId", FrameworkInfomation.yhuuid }, { "xzqhszDm", FrameworkInfomation.areaCode }, { "appVersion", FrameworkInfomation.SysVersion }, { "note", "" } }), Token);
         }
 
         private void setregisterToken(Dictionary<string, string> dicResult)
@@ -810,8 +810,8 @@ namespace IxteRix
             fs.Close();
 
             CommonTypeAndFunctions.checkuserToken(dicResult);
-            string Guid = FrameworkInfomation.AppGuid = CommonTypeAndFunctions.readfile(AppDataPath + @"\AppGuid.txt");
-            CommonTypeAndFunctions.PushLogs(JsonConvert.SerializeObject(new Dictionary<string, string>() { { "sjMc", "注册" }, { "appGuid", Guid }, { "userId", FrameworkInfomation.yhuuid }, { "xzqhszDm", FrameworkInfomation.areaCode }, { "appVersion", FrameworkInfomation.SysVersion }, { "note", "" } }), Token);
+            string appGuid = FrameworkInfomation.AppGuid = CommonTypeAndFunctions.readfile(AppDataPath + @"\AppGuid.txt");
+            CommonTypeAndFunctions.PushLogs(JsonConvert.SerializeObject(new Dictionary<string, string>() { { "sjMc", "注册" }, { "appGuid", appGuid }, { "userId", FrameworkInfomation.yhuuid }, { "xzqhszDm", FrameworkInfomation.areaCode }, { "appVersion", FrameworkInfomation.SysVersion }, { "note", "" } }), Token);
         }
 
         private void Remote()
@@ -857,7 +857,7 @@ namespace IxteRix
         {
             try
             {
-                i++;
+                notificationCount++;
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
                     CommonTypeAndFunctions.NotifyData data = new CommonTypeAndFunctions.NotifyData();
@@ -881,7 +881,7 @@ namespace IxteRix
         {
             try
             {
-                j++;
+                notificationsCount++;
                 JObject dataJson = JObject.Parse(dicResult);
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {

@@ -33,7 +33,7 @@ namespace IxteRix
         public tools()
         {
             InitializeComponent();
-            SourceInitialized += new EventHandler(MainWindow_SourceInitialized); 
+            SourceInitialized += new EventHandler(Window_SourceInitialized); 
             //在初始化的时候chrome加载网页会很卡，先让主界面显示出来之后再创建chrome控件
             Task.Factory.StartNew(() =>
             {
@@ -55,7 +55,7 @@ namespace IxteRix
 
         }
         #region Cef事件
-        private void MainWindow_SourceInitialized(object sender, EventArgs e)
+        private void Window_SourceInitialized(object sender, EventArgs e)
         {
         }
         /// <summary>

@@ -81,12 +81,12 @@ namespace IxteRix.CEF
             // The zoom step runs for every frame that finishes loading, including iframes.
             if (Common.WindowUtil.IsDpiChanged() == true)
             {
-                System.Drawing.Graphics tagGraphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
+                System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
                 // Gives 1 at 120 DPI (ratio 1.25), about 0.55 at 144 DPI (ratio 1.5) and about
                 // 0.32 at 192 DPI (ratio 2), so each of these DPI values takes a different branch
                 // below.
-                var zoomLev = Math.Log(1.25, (tagGraphics.DpiX / 96));
-                tagGraphics.Dispose();
+                var zoomLev = Math.Log(1.25, (graphics.DpiX / 96));
+                graphics.Dispose();
                 if (zoomLev >= 1)
                 {
                     chromiumWebBrowser.SetZoomLevel(1.22);
@@ -173,8 +173,8 @@ namespace IxteRix.CEF
                 // Deletes only files directly inside Caches and leaves subfolders alone. This runs
                 // before Cef.Initialize, so this engine does not yet have these files open; a file
                 // that another running instance holds open is left in place.
-                DirectoryInfo dicinfo = new DirectoryInfo(string.IsNullOrEmpty(tempPath) ? @"IxteRix\Caches" : Path.Combine(tempPath, @"IxteRix", "Caches"));
-                var files = dicinfo.GetFiles();
+                DirectoryInfo cacheDir = new DirectoryInfo(string.IsNullOrEmpty(tempPath) ? @"IxteRix\Caches" : Path.Combine(tempPath, @"IxteRix", "Caches"));
+                var files = cacheDir.GetFiles();
                 foreach (FileSystemInfo fsi in files)
                 {
                     try
