@@ -48,12 +48,11 @@ namespace IxteRix
                     FrameworkInfomation.NewSysVerUrl = "TSSB_WM_" + FrameworkInfomation.NewSysVersion;
                 }
                 NameText.Text = Name;
-                string ServiceXmlFileName = string.Empty;
-                ServiceXmlFileName = FrameworkInfomation.NNewSysVerFol;
+                string serviceFolder = FrameworkInfomation.NNewSysVerFol;
                 FrameworkInfomation.SbxtAppBase = client.GetTssbPath(Name) + "\\";
                 XmlDocument xd = new XmlDocument();
                 xd.XmlResolver = null;
-                xd.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, ServiceXmlFileName + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.GetXmlInfoFileName));
+                xd.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, serviceFolder + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.GetXmlInfoFileName));
                 FrameworkInfomation.DsSysVarHead = AliOss.ConvertXMLToDataSet(xd, "head", "");
                 FrameworkInfomation.DsSysVar = AliOss.ConvertXMLToDataSet(xd, "data", "row[@id='" + FrameworkInfomation.NLocalSysVersionType + "']");
                 if (FrameworkInfomation.DsSysVarHead != null && FrameworkInfomation.DsSysVarHead.Tables.Count > 0 && FrameworkInfomation.DsSysVar != null && FrameworkInfomation.DsSysVar.Tables.Count > 0)
@@ -86,13 +85,12 @@ namespace IxteRix
                     FrameworkInfomation.NewSysVerUrl = "TSSB_WM_" + FrameworkInfomation.NewSysVersion;
                 }
 
-                string ServiceXmlFileName = string.Empty;
-                ServiceXmlFileName = FrameworkInfomation.NewSysVerFol;
+                string serviceFolder = FrameworkInfomation.NewSysVerFol;
                 FrameworkInfomation.SbxtAppBase = client.GetTssbPath(Name) + "\\";
 
                 XmlDocument xd = new XmlDocument();
                 xd.XmlResolver = null;
-                xd.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, ServiceXmlFileName + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.GetXmlInfoFileName));
+                xd.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, serviceFolder + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.GetXmlInfoFileName));
                 FrameworkInfomation.DsSysVarHead = AliOss.ConvertXMLToDataSet(xd, "head", "");
                 FrameworkInfomation.DsSysVar = AliOss.ConvertXMLToDataSet(xd, "data", "row[@id='" + FrameworkInfomation.LocalSysVersionType + "']");
 
@@ -182,9 +180,7 @@ namespace IxteRix
             }
             try
             {
-                object[] pc = null;
-
-                pc = new object[3];
+                object[] pc = new object[3];
                 if (ver == "1")
                 {
                     url = FrameworkInfomation.NNewSysVerFol;
@@ -199,7 +195,7 @@ namespace IxteRix
                     pc[1] = "TSSB_BD.exe";
                     pc[2] = FrameworkInfomation.SbxtAppBase + "TSSB_BD.exe";
                 }
-                GetObjectPartly2(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetDir(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName) + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.NewSysVerUrl + ".zip"));
+                GetObjectPartly(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetDir(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName) + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.NewSysVerUrl + ".zip"));
                 labInfo.Text = "正在处理升级文件";
                 AliOss.UnSysZip(new object[] { FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName });
                 //检查升级程序是否存在
@@ -236,7 +232,7 @@ namespace IxteRix
             }
         }
 
-        public void GetObjectPartly2(string bucketName, string key, string localFilePath, long fileLength)
+        public void GetObjectPartly(string bucketName, string key, string localFilePath, long fileLength)
         {
             labInfo.Text = "正在准备下载升级文件";
             using (FileStream fs = new FileStream(localFilePath, FileMode.Create))

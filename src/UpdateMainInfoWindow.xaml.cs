@@ -23,10 +23,10 @@ namespace IxteRix
 
             newVersionText.Text = CommonTypeAndFunctions.config("hszs_version");
             opDateText.Text = CommonTypeAndFunctions.config("hszs_opdate");
-            this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            this.Loaded += new RoutedEventHandler(Window_Loaded);
         }
 
-        void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        void Window_Loaded(object sender, RoutedEventArgs e)
         {
             update();
         }
@@ -78,7 +78,7 @@ namespace IxteRix
 
                     #region 数据内容
                     DataRow[] dr = dsSysVar.Tables["version"].Select(" versionnum = '" + FrameworkInfomation.SysNewVersion + "'");
-                    Version newbas = new Version(baseVer);
+                    Version baseVersion = new Version(baseVer);
                     updateDesc.Text = dr[0]["log"].ToString().Replace("\\n", "\n").TrimStart();
                     #endregion
 
@@ -122,7 +122,7 @@ namespace IxteRix
                 string objectName = "HSZS/IxteRix_" + newVer + "/IxteRix_" + newVer + ".zip";
                 string localfile = FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName + "\\" + "IxteRix_" + newVer + ".zip";
 
-                GetObjectPartly2(FrameworkInfomation.BucketName, objectName, AliOss.GetDir(FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName) + "\\IxteRix_" + newVer + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName, objectName));
+                GetObjectPartly(FrameworkInfomation.BucketName, objectName, AliOss.GetDir(FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName) + "\\IxteRix_" + newVer + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName, objectName));
                 this.labInfo.Text = "正在处理升级文件";
 
                 AliOss.UnSysZip(new object[] { localfile, FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName });
@@ -174,7 +174,7 @@ namespace IxteRix
         /// <param name="key"></param>
         /// <param name="localFilePath"></param>
         /// <param name="fileLength"></param>
-        public void GetObjectPartly2(string bucketName, string key, string localFilePath, long fileLength)
+        public void GetObjectPartly(string bucketName, string key, string localFilePath, long fileLength)
         {
             this.labInfo.Text = "正在准备下载升级文件";
 
@@ -244,7 +244,7 @@ namespace IxteRix
                 if (paramstr != string.Empty && paramstr != "")
                 {
 
-                    pro.StartInfo.Arguments = @paramstr;
+                    pro.StartInfo.Arguments = paramstr;
 
                 }
 

@@ -23,10 +23,10 @@ namespace IxteRix
             this.newVersionText.Text = CommonTypeAndFunctions.config("hszs_version");
             this.opDateText.Text = CommonTypeAndFunctions.config("hszs_opdate");
 
-            Loaded += MainWindow_Loaded;
+            Loaded += Window_Loaded;
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             this.update();
         }
@@ -65,9 +65,9 @@ namespace IxteRix
                 if (AliOss.IsConnectedInternet() && dsSysVarHead.Tables["head"] != null)
                 {
                     baseVer = dsSysVarHead.Tables["head"].Rows[0]["baseVer"].ToString();
-                    DataRow[] select01 = dsSysVar.Tables["version"].Select(" versionnum = '" + FrameworkInfomation.SysNewVersion + "'");
-                    System.Version mysite_Version = new Version(baseVer);
-                    updateDesc.Text = select01[0]["log"].ToString().Replace("\\n", "\n").TrimStart();
+                    DataRow[] rows = dsSysVar.Tables["version"].Select(" versionnum = '" + FrameworkInfomation.SysNewVersion + "'");
+                    System.Version baseVersion = new Version(baseVer);
+                    updateDesc.Text = rows[0]["log"].ToString().Replace("\\n", "\n").TrimStart();
                 }
             }
             catch (Exception ex)
@@ -91,7 +91,7 @@ namespace IxteRix
                 string objectName =  "HSZS/IxteRix_" + newVer + "/IxteRix_" + newVer + ".zip";
                 string localFileName = FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName + "\\IxteRix_" + newVer + ".zip";
         
-                GetObjectPartly2(FrameworkInfomation.BucketName, objectName, AliOss.GetDir(FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName) + "\\IxteRix_" + newVer + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName, objectName));
+                GetObjectPartly(FrameworkInfomation.BucketName, objectName, AliOss.GetDir(FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName) + "\\IxteRix_" + newVer + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName, objectName));
 
 
 
@@ -121,9 +121,8 @@ namespace IxteRix
                 {
                 }
 
-                object[] objArray22 = null;
-                objArray22 = new object[] { FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName, System.Diagnostics.Process.GetCurrentProcess().ProcessName, FrameworkInfomation.AppBases + "IxteRix.exe", FrameworkInfomation.SysNewVersion };
-                if (StartProcess(FrameworkInfomation.AppBases + FrameworkInfomation.UpdateSysAppName, objArray22))
+                object[] args = new object[] { FrameworkInfomation.AppBases + FrameworkInfomation.LocalFilePathName, System.Diagnostics.Process.GetCurrentProcess().ProcessName, FrameworkInfomation.AppBases + "IxteRix.exe", FrameworkInfomation.SysNewVersion };
+                if (StartProcess(FrameworkInfomation.AppBases + FrameworkInfomation.UpdateSysAppName, args))
                 {
                     this.Close();
                 }
@@ -153,7 +152,7 @@ namespace IxteRix
         /// <param name="localFilePath">本地文件路径</param>
         /// <exception cref="OssException">操作失败</exception>
         /// <exception cref="ArgumentException">参数错误</exception>
-        public void GetObjectPartly2(string bucketName, string key, string localFilePath, long fileLength)
+        public void GetObjectPartly(string bucketName, string key, string localFilePath, long fileLength)
         {
             this.labInfo.Text = "正在准备下载升级文件...";
             using (var fs = new FileStream(localFilePath, FileMode.Create))
@@ -194,19 +193,19 @@ namespace IxteRix
                 pro.StartInfo.FileName = path;
                 pro.StartInfo.UseShellExecute = false;
                 pro.StartInfo.CreateNoWindow = true;
-                string Argus = string.Empty;
+                string args = string.Empty;
                 if ((param != null) && (param.Length > 0))
                 {
-                    Argus = "";
+                    args = "";
                     foreach (object line in param)
                     {
-                        Argus = Argus + line.ToString() + ";";
+                        args = args + line.ToString() + ";";
                     }
-                    Argus = Argus.TrimEnd(new char[] { ';' });
+                    args = args.TrimEnd(new char[] { ';' });
                 }
-                if (Argus != string.Empty && Argus != "")
+                if (args != string.Empty && args != "")
                 {
-                    pro.StartInfo.Arguments = Argus;
+                    pro.StartInfo.Arguments = args;
                 }
 
 

@@ -39,10 +39,10 @@ namespace IxteRix
             }
             FrameworkInfomation.NewSysVerUrl = ("1".Equals(type) ? "TSSB_SC_" : "TSSB_WM_") + FrameworkInfomation.NewSysVersion;
             FrameworkInfomation.SbxtAppBase = client.GetTssbPath(Name) + "\\";
-            this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            this.Loaded += new RoutedEventHandler(Window_Loaded);
         }
 
-        void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        void Window_Loaded(object sender, RoutedEventArgs e)
         {
             Frm_NewUpdate_Load();
 
@@ -67,9 +67,9 @@ namespace IxteRix
                 {
                     url = FrameworkInfomation.NewSysVerFol;
                 }
-                //如果要使用这个函数，先调用 OSSBase.GetObjectSize() 获取object大小再分片传递
+                //如果要使用这个函数，先调用 AliOss.GetObjectSize() 获取object大小再分片传递
                 
-                GetObjectPartly2(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl+"/" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetDir(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName) + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName,url + "/" + FrameworkInfomation.NewSysVerUrl+"/" + FrameworkInfomation.NewSysVerUrl + ".zip"));
+                GetObjectPartly(FrameworkInfomation.BucketName, url + "/" + FrameworkInfomation.NewSysVerUrl+"/" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetDir(FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName) + "\\" + FrameworkInfomation.NewSysVerUrl + ".zip", AliOss.GetObjectSize(FrameworkInfomation.BucketName,url + "/" + FrameworkInfomation.NewSysVerUrl+"/" + FrameworkInfomation.NewSysVerUrl + ".zip"));
                 
                 labInfo.Text = "正在处理升级文件";
                 //处理升级文件解压到对应目录
@@ -95,8 +95,7 @@ namespace IxteRix
                 {
                 }
                 //启动替换自动更新程序
-                object[] obj = default(object[]);
-                obj = new object[3];
+                object[] obj = new object[3];
                 obj[0] = FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName;
                 obj[1] = "TSSB_BD.exe";
                 obj[2] = FrameworkInfomation.SbxtAppBase + "TSSB_BD.exe";
@@ -123,7 +122,7 @@ namespace IxteRix
         /// <param name="key">对象Object</param>
         /// <param name="localFilePath">本地文件路径</param>
         /// <param name="fileLength">文件大小</param>
-        public void GetObjectPartly2(string bucketName, string key, string localFilePath, long fileLength)
+        public void GetObjectPartly(string bucketName, string key, string localFilePath, long fileLength)
         {
             labInfo.Text = "正在准备下载升级文件";
             using (FileStream fs = new FileStream(localFilePath, FileMode.Create))
@@ -135,12 +134,12 @@ namespace IxteRix
                 labInfo.Text = "升级文件下载中";
                 for (int i = 0; i < partCount; i++)
                 {
-                    int start = 102400 * (int)i;
+                    int start = 102400 * i;
                     long end = start + (102400 < (fileLength - start) ? 102400 : (fileLength - start)) - 1;
                     AliOss.Download(bs, start, end, localFilePath, bucketName, key);
-                    progressBar1.Value = (((int)i + 1) * 100 / partCount < 1 ? 1 : Convert.ToInt32((i + 1) * 100 / partCount));
+                    progressBar1.Value = ((i + 1) * 100 / partCount < 1 ? 1 : Convert.ToInt32((i + 1) * 100 / partCount));
                     lblyxz.Text = "已下载：" + (end / 1024).ToString() + " KB";
-                    labywc.Text = "已完成：" + (((int)i + 1) * 100 / partCount < 1 ? 1 : Convert.ToInt32((i + 1) * 100 / partCount)) + " %";
+                    labywc.Text = "已完成：" + ((i + 1) * 100 / partCount < 1 ? 1 : Convert.ToInt32((i + 1) * 100 / partCount)) + " %";
                     System.Windows.Forms.Application.DoEvents();
                 }
                 bs.Flush();
@@ -161,23 +160,23 @@ namespace IxteRix
                 p.StartInfo.FileName = path;
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
-                string p1 = string.Empty;
+                string args = string.Empty;
 
                 if (param != null && param.Length > 0)
                 {
-                    p1 = "";
+                    args = "";
                     foreach (object item in param)
                     {
 
-                        p1 += item.ToString() + ";";
+                        args += item.ToString() + ";";
 
                     }
-                    p1 = p1.TrimEnd(';');
+                    args = args.TrimEnd(';');
                 }
 
-                if (p1 != string.Empty && p1 != "")
+                if (args != string.Empty && args != "")
                 {
-                    p.StartInfo.Arguments = p1;
+                    p.StartInfo.Arguments = args;
                 }
                 if (p.Start())
                 {
