@@ -48,13 +48,13 @@ namespace IxteRix
                     FrameworkInfomation.NewSysVerUrl = "TSSB_WM_" + FrameworkInfomation.NewSysVersion;
                 }
                 NameText.Text = Name;
-                string serviceFolder = FrameworkInfomation.NNewSysVerFol;
+                string serviceFolder = FrameworkInfomation.OfflineNewSysVerFol;
                 FrameworkInfomation.SbxtAppBase = client.GetTssbPath(Name) + "\\";
                 XmlDocument xd = new XmlDocument();
                 xd.XmlResolver = null;
                 xd.LoadXml(AliOss.GetObject(FrameworkInfomation.BucketName, serviceFolder + "/" + FrameworkInfomation.NewSysVerUrl + "/" + FrameworkInfomation.GetXmlInfoFileName));
                 FrameworkInfomation.DsSysVarHead = AliOss.ConvertXMLToDataSet(xd, "head", "");
-                FrameworkInfomation.DsSysVar = AliOss.ConvertXMLToDataSet(xd, "data", "row[@id='" + FrameworkInfomation.NLocalSysVersionType + "']");
+                FrameworkInfomation.DsSysVar = AliOss.ConvertXMLToDataSet(xd, "data", "row[@id='" + FrameworkInfomation.OfflineLocalSysVersionType + "']");
                 if (FrameworkInfomation.DsSysVarHead != null && FrameworkInfomation.DsSysVarHead.Tables.Count > 0 && FrameworkInfomation.DsSysVar != null && FrameworkInfomation.DsSysVar.Tables.Count > 0)
                 {
                     this.dsSysVarHead = FrameworkInfomation.DsSysVarHead;
@@ -183,7 +183,7 @@ namespace IxteRix
                 object[] pc = new object[3];
                 if (ver == "1")
                 {
-                    url = FrameworkInfomation.NNewSysVerFol;
+                    url = FrameworkInfomation.OfflineNewSysVerFol;
                     pc[0] = FrameworkInfomation.SbxtAppBase + FrameworkInfomation.LocalFilePathName;
                     pc[1] = "TSSB.exe";
                     pc[2] = FrameworkInfomation.SbxtAppBase + "TSSB.exe";

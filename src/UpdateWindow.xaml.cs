@@ -61,7 +61,7 @@ namespace IxteRix
             {
                 if (ver == "1")
                 {
-                    url = FrameworkInfomation.NNewSysVerFol;
+                    url = FrameworkInfomation.OfflineNewSysVerFol;
                 }
                 else
                 {

@@ -341,7 +341,7 @@ namespace IxteRix.Common
                 }
                 ZipEntry theEntry;
                 string rootDir = fileDir;
-                string NRootfile = "";
+                string topFolder = "";
                 while ((theEntry = s.GetNextEntry()) != null)
                 {
                     // Entries that resolve outside fileDir are skipped.
@@ -349,12 +349,12 @@ namespace IxteRix.Common
                         continue;
                     if (!"/".Equals(theEntry.Name))
                     {
-                        // NRootfile is the first folder segment: "a\b" gives "a\" with a trailing
+                        // topFolder is the first folder segment: "a\b" gives "a\" with a trailing
                         // backslash, while "a" stays "a".
-                        NRootfile = Path.GetDirectoryName(theEntry.Name);
-                        if (NRootfile.IndexOf("\\") >= 0)
+                        topFolder = Path.GetDirectoryName(theEntry.Name);
+                        if (topFolder.IndexOf("\\") >= 0)
                         {
-                            NRootfile = NRootfile.Substring(0, NRootfile.IndexOf("\\") + 1);
+                            topFolder = topFolder.Substring(0, topFolder.IndexOf("\\") + 1);
                         }
                         string directoryName = Path.GetDirectoryName(theEntry.Name);
                         string fileName = Path.GetFileName(theEntry.Name);
@@ -376,11 +376,11 @@ namespace IxteRix.Common
                         {
                             rootDir = fileDir + "\\" + directoryName;
                         }
-                        // For a single-level folder NRootfile equals directoryName, so this gives
+                        // For a single-level folder topFolder equals directoryName, so this gives
                         // the same folder as above.
-                        if (directoryName == NRootfile)
+                        if (directoryName == topFolder)
                         {
-                            rootDir = fileDir + "\\" + NRootfile;
+                            rootDir = fileDir + "\\" + topFolder;
                         }
                         if (fileName != String.Empty)
                         {
@@ -425,17 +425,17 @@ namespace IxteRix.Common
                 }
                 ZipEntry theEntry;
                 string rootDir = fileDir;
-                string NRootfile = "";
+                string topFolder = "";
                 while ((theEntry = s.GetNextEntry()) != null)
                 {
                     if (!IsWithin(fileDir + "\\", fileDir + "\\" + theEntry.Name))
                         continue;
                     if (!"/".Equals(theEntry.Name))
                     {
-                        NRootfile = Path.GetDirectoryName(theEntry.Name);
-                        if (NRootfile.IndexOf("\\") >= 0)
+                        topFolder = Path.GetDirectoryName(theEntry.Name);
+                        if (topFolder.IndexOf("\\") >= 0)
                         {
-                            NRootfile = NRootfile.Substring(0, NRootfile.IndexOf("\\") + 1);
+                            topFolder = topFolder.Substring(0, topFolder.IndexOf("\\") + 1);
                         }
                         string directoryName = Path.GetDirectoryName(theEntry.Name);
                         string fileName = Path.GetFileName(theEntry.Name);
@@ -457,9 +457,9 @@ namespace IxteRix.Common
                         {
                             rootDir = fileDir + "\\" + directoryName;
                         }
-                        if(directoryName == NRootfile) 
+                        if(directoryName == topFolder) 
                         {
-                            rootDir = fileDir + "\\" + NRootfile;
+                            rootDir = fileDir + "\\" + topFolder;
                         }
                         if (fileName != String.Empty)
                         {

@@ -60,11 +60,11 @@ namespace IxteRix.Common
         public static string SbxtAppBase = String.Empty;  //正式库的Server
         public static string NewSysVerUrl = String.Empty;    //新的系统程序URL
         public static string NewSysVerFol = @"TSSB";   //新的系统程序目录
-        public static string NNewSysVerFol = @"LXTSSB";  //新的系统程序目录
+        public static string OfflineNewSysVerFol = @"LXTSSB";  //新的系统程序目录
         public static string INewSysVerFol = @"HSZS_LXTSSB";  //新的系统程序目录
         public static string NewSysVerFol_DDC = @"DDCUPDATE";  //DDC
         public static string LocalSysVersionType = @"etrimp_version";  //系统类型(易游退)
-        public static string NLocalSysVersionType = @"lxtssb_version";  //系统类型(离线退税)
+        public static string OfflineLocalSysVersionType = @"lxtssb_version";  //系统类型(离线退税)
         public static string InstallSysAppName = String.Empty;  //要执行更新的主程序
         public static string CurrSysVersion = String.Empty;   //升级后的最新版本
         public static string NewSysVersion = String.Empty;   //最新的系统版本号文件
